@@ -37,7 +37,17 @@ public partial class MainWindow : Window
         }
 
         await using var stream = await files[0].OpenReadAsync();
-        var message = await MimeMessage.LoadAsync(stream);
+        MimeMessage message;
+        try
+        {
+            message = await MimeMessage.LoadAsync(stream);
+        }
+        catch (FormatException)
+        {
+            // An empty or unparsable file leaves the boxes unchanged.
+            ResultTextBlock.Text = "メールを読み込めませんでした";
+            return;
+        }
 
         // A message without From leaves the box empty, so the check asks for both addresses.
         var from = message.From.Mailboxes.FirstOrDefault()?.Address ?? "";

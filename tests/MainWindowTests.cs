@@ -98,4 +98,12 @@ public class MainWindowTests
         Assert.Null(window.FromTextBox.Text);
         Assert.Equal("判定結果", window.ResultTextBlock.Text);
     }
+
+    [AvaloniaFact]
+    public async Task OpenOfAFileThatIsNoMailSaysSoAndLeavesTheBoxes()
+    {
+        var window = await Open("not a mail\r\n");
+        Assert.Null(window.FromTextBox.Text);
+        Assert.Equal("メールを読み込めませんでした", window.ResultTextBlock.Text);
+    }
 }
